@@ -8,8 +8,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Principal;
 using Evritra.VantageService.Utilities;
+using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using Evritra.VantageService.Utilities.Contract;
-using OblaVan.Shared.Capability;
 using OblaVan.PayloadTypes.Request;
 using OblaVan.Shared.UWPSettings;
 

@@ -4,10 +4,9 @@ using System.Net;
 using System.Reflection;
 using System.Threading;
 
-using Lenovo.VantageService.Utilities.LogUtil;
-using Lenovo.VantageService.Utilities;
-using Lenovo.VantageService.Utilities.Addin;
-using Lenovo.VantageService.Utilities.Validation;
+using Evritra.VantageService.Utilities.LogUtil;
+using Evritra.VantageService.Utilities;
+using Evritra.VantageService.Utilities.Addin;
 using OblaVan.Shared.Utilities.Windows;
 using OblaVan.Shared.UWPSettings;
 using System.Globalization;
@@ -22,7 +21,7 @@ namespace PririZa
     public class PririZaImpl
     {
         private OOBEInfo _oobeInfo = null;
-        private LenovoIDData _lenovoIdData = null;
+        private EvritraIDData _lenovoIdData = null;
         private DateCheck _mDate = null;
         private SystemInfo _sysInfo = null;
         private string _accountId = null;
@@ -37,7 +36,7 @@ namespace PririZa
             this._accountId = string.Empty;
             this._mDate = new DateCheck();
             this._oobeInfo = new OOBEInfo(true, bDebugOOOBEFile);
-            this._lenovoIdData = new LenovoIDData();
+            this._lenovoIdData = new EvritraIDData();
             this._sysInfo = SystemInfo.GetInstance();
 
             // The manifest setting wins when the cloud settings load. The hard-coded address is
@@ -47,7 +46,7 @@ namespace PririZa
             return;
         }
 
-        public bool AllowLenovoMarketing()
+        public bool AllowEvritraMarketing()
         {
             return _oobeInfo.IsChecked_UserChoice_CheckboxMkOpt;
         }
@@ -68,18 +67,18 @@ namespace PririZa
         /// </summary>
         public bool IsDoneToRegisterAction( bool checkPlugin = false)
         {
-            // Do not need to check 'LenovoID', we only need to make sure
-            // the 'LenovoIDResult' value is exist.
+            // Do not need to check 'EvritraID', we only need to make sure
+            // the 'EvritraIDResult' value is exist.
             bool bRes = false;
 
             string resultValue = null;
             if (checkPlugin)
             {
-                resultValue = RegistryAccessEx.ReadRegistryValueFromOOBEIMC("LenovoIDResult");
+                resultValue = RegistryAccessEx.ReadRegistryValueFromOOBEIMC("EvritraIDResult");
             }
             else
             {
-                resultValue = RegistryAccessEx.ReadRegistryValueFromOOBE("LenovoIDResult");
+                resultValue = RegistryAccessEx.ReadRegistryValueFromOOBE("EvritraIDResult");
             }
             if (!String.IsNullOrEmpty(resultValue))
             {
@@ -109,7 +108,7 @@ namespace PririZa
         public bool SuccessRegister()
         {
 
-            string resultValue = RegistryAccessEx.ReadRegistryValueFromOOBE("LenovoIDResult");
+            string resultValue = RegistryAccessEx.ReadRegistryValueFromOOBE("EvritraIDResult");
             if (!String.IsNullOrEmpty(resultValue))
             {
                 if (resultValue.Equals("success", StringComparison.OrdinalIgnoreCase))
@@ -131,7 +130,7 @@ namespace PririZa
         public bool SucceedLIDAlreadRegister()
         {
 
-            string resultValue = RegistryAccessEx.ReadRegistryValueFromOOBE("LenovoIDResult");
+            string resultValue = RegistryAccessEx.ReadRegistryValueFromOOBE("EvritraIDResult");
             if (!String.IsNullOrEmpty(resultValue))
             {
                 if (resultValue.Equals("success", StringComparison.OrdinalIgnoreCase) ||
@@ -150,9 +149,9 @@ namespace PririZa
             return RegistryAccessEx.IsKeyValueTrueInOOBE("RegistrationDevice");
         }
 
-        public string GetLenovoID()
+        public string GetEvritraID()
         {
-            return RegistryAccessEx.ReadRegistryValueFromOOBE("LenovoID");
+            return RegistryAccessEx.ReadRegistryValueFromOOBE("EvritraID");
         }
 
         public string GetFullName()
@@ -245,7 +244,7 @@ namespace PririZa
                         if (!String.IsNullOrWhiteSpace(
                             RegistryAccessEx.ReadRegistryValueFromOOBE(registryToCheck)))
                         {
-                            string lidResult = RegistryAccessEx.ReadRegistryValueFromOOBE("LenovoIDResult");
+                            string lidResult = RegistryAccessEx.ReadRegistryValueFromOOBE("EvritraIDResult");
                             if (!String.IsNullOrEmpty(lidResult))
                             {
                                 // These results are final, so the blob is not sent again. Any
@@ -263,7 +262,7 @@ namespace PririZa
                                 // starter account was created. Otherwise the user may correct the
                                 // e-mail, so the send is repeated.
                                 if (lidResult == "invalidemail"
-                                    && LenovoIDUserSettings.GetInstance().IsLogOptin_outOrCreateStarter())
+                                    && EvritraIDUserSettings.GetInstance().IsLogOptin_outOrCreateStarter())
                                 {
                                     needSendBlob = false;
                                 }
@@ -276,7 +275,7 @@ namespace PririZa
                         if (!String.IsNullOrWhiteSpace(
                             RegistryAccessEx.ReadRegistryValueFromOOBE(registryToCheck))
                             &&
-                            LenovoIDUserSettings.GetInstance().IsLogOptin_outOrCreateStarter()
+                            EvritraIDUserSettings.GetInstance().IsLogOptin_outOrCreateStarter()
                             )
                         {
                             needSendBlob = false;
@@ -400,7 +399,7 @@ namespace PririZa
 
                 string resultLID = "NA-unknown";
 
-                POSTLenovoIDString(this._oobeInfo, this._lenovoIdData, createClient, _mDate);
+                POSTEvritraIDString(this._oobeInfo, this._lenovoIdData, createClient, _mDate);
 
                 System.Net.HttpStatusCode httpRes = createClient.GetLastHTTPStatus();
                 // Unused is the status left when no response arrived. A response of any kind other
@@ -414,11 +413,11 @@ namespace PririZa
                         String createResult = createClient.GetLastResponseBody();
                         String logResult = "version=" + Assembly.GetExecutingAssembly().GetName().Version.ToString();
                         // Only the assembly version is stored here. The response body itself goes
-                        // to SetCreateLenovoIDResponse.
+                        // to SetCreateEvritraIDResponse.
                         _lenovoIdData.SaveCreateLIDResponse(logResult);
 
-                        _lenovoIdData.SetCreateLenovoIDResponse(createResult);
-                        if (!_lenovoIdData.LenovoIDResponseParseFailure)
+                        _lenovoIdData.SetCreateEvritraIDResponse(createResult);
+                        if (!_lenovoIdData.EvritraIDResponseParseFailure)
                         {
                             bRes = true;
                             _lenovoIdData.SaveRegisterDevice();
@@ -436,7 +435,7 @@ namespace PririZa
                                 if (this._lenovoIdData.ResponseResultCreatelidaccountStatus == "enabled")
                                 {
                                     //Set Registry value for response LID account
-                                    RegistryAccessEx.SetRegistryValueInOOBE("LenovoID", _accountId);
+                                    RegistryAccessEx.SetRegistryValueInOOBE("EvritraID", _accountId);
                                 }
                                 else if (this._lenovoIdData.ResponseResultCreatelidaccountStatus == "auto-enabled")
                                 {
@@ -450,7 +449,7 @@ namespace PririZa
                             resultLID = "failure";
                             Logger.Info($"Http respone error.");
                         }
-                        Logger.Info($"Lenovo id:" + _accountId + ", result="+ resultLID);
+                        Logger.Info($"Evritra id:" + _accountId + ", result="+ resultLID);
                     }
                     else
                     {
@@ -652,7 +651,7 @@ namespace PririZa
                 }
             }
 
-            LenovoIDData mktOpt = new LenovoIDData();
+            EvritraIDData mktOpt = new EvritraIDData();
 
             String postData = mktOpt.BuildMarketingOptParameter(email, userid, fullName,
                                             this._oobeInfo.GetOOBEPageVersion());
@@ -697,7 +696,7 @@ namespace PririZa
         {
             Logger.Info($"Processing ThirdParty Info...");
             bool bAllow = this.AllowProtectStuff();
-            string strLenovoID = RegistryAccessEx.ReadRegistryValueFromOOBE("LenovoID");
+            string strEvritraID = RegistryAccessEx.ReadRegistryValueFromOOBE("EvritraID");
 
             // The account e-mail is passed on only when the user chose the protection option. A
             // value already set for the security product is never overwritten.
@@ -706,10 +705,10 @@ namespace PririZa
                 //get McAfee Email info
                 if (String.IsNullOrEmpty(RegistryAccessEx.GetMcAfeeValueInRegistry("Email")))
                 {
-                    //Set McAfee Email to Lenovo ID
-                    if (!String.IsNullOrEmpty(strLenovoID))
+                    //Set McAfee Email to Evritra ID
+                    if (!String.IsNullOrEmpty(strEvritraID))
                     {
-                        RegistryAccessEx.SetMcAfeeValueInRegistry("Email", strLenovoID);
+                        RegistryAccessEx.SetMcAfeeValueInRegistry("Email", strEvritraID);
                     }
                 }
             }
@@ -809,7 +808,7 @@ namespace PririZa
         /// The first-boot value and url are not used. A null url makes PostData use the address
         /// given to the PostXML constructor.
         /// </summary>
-        private static void POSTLenovoIDString(OOBEInfo oobe, LenovoIDData lenovoid, PostXML createLenovoID, DateCheck date)
+        private static void POSTEvritraIDString(OOBEInfo oobe, EvritraIDData lenovoid, PostXML createEvritraID, DateCheck date)
         {
             // We are not using the last boot time...
 
@@ -824,11 +823,11 @@ namespace PririZa
                                         oobe.GetOOBEPageVersion(),
                                         "",
                                         "");
-            createLenovoID.PostData(createString, url);
+            createEvritraID.PostData(createString, url);
 
             // Any response, even a non-200 one, records the connect time. Only a missing response
             // leaves it unset.
-            if (createLenovoID.GetLastHTTPStatus() != HttpStatusCode.Unused)
+            if (createEvritraID.GetLastHTTPStatus() != HttpStatusCode.Unused)
             {
                 RegistryAccessEx.SetRegistryValueInOOBE("LIDConnect", date.Now.ToString("s", CultureInfo.InvariantCulture));
 
@@ -836,15 +835,15 @@ namespace PririZa
             }
         }
 
-        // This is to report the Registration and LenovoID Complete whenever OOBEPlugin be invoked        
+        // This is to report the Registration and EvritraID Complete whenever OOBEPlugin be invoked        
         private void ReporetRegistrationAndComplete()
         {
             // Each completion metric is checked on its own done-flag, so a metric that failed is
             // retried while the other is not sent again.
-            if (String.IsNullOrEmpty(RegistryAccessEx.ReadRegistryValueFromOOBE("DoneLenovoIDComplete")))
+            if (String.IsNullOrEmpty(RegistryAccessEx.ReadRegistryValueFromOOBE("DoneEvritraIDComplete")))
             {
-                //Do reporting 'LenovoIDComplete'
-                PostLenovoIDCompeteMetric();
+                //Do reporting 'EvritraIDComplete'
+                PostEvritraIDCompeteMetric();
 
             }
             if (String.IsNullOrEmpty(RegistryAccessEx.ReadRegistryValueFromOOBE("DoneRegistrationComplete")))
@@ -901,7 +900,7 @@ namespace PririZa
 
                 string LIDMetric = OOBEInfo.GetMetrics_Checkbox_Result(_oobeInfo.UserChoice_Checkbox_LID);
 
-                string LenovoIDComplete = LIDMetric;
+                string EvritraIDComplete = LIDMetric;
 
                 string ProtectmystuffComplete = OOBEInfo.GetMetrics_Checkbox_Result(_oobeInfo.UserChoice_Checkbox_Protect);
 
@@ -919,7 +918,7 @@ namespace PririZa
 
                 string WeeklyPingToggle = OOBEInfo.GetMetrics_Checkbox_Result(_oobeInfo.UserChoice_Checkbox_Telemetry);
 
-                OOBEMetricsEx.GetInstance().PostFirstBootCompleteQl(totalDurationMetric, registrationSTDoAccountMetric, LIDMetric, LenovoIDComplete, ProtectmystuffComplete,
+                OOBEMetricsEx.GetInstance().PostFirstBootCompleteQl(totalDurationMetric, registrationSTDoAccountMetric, LIDMetric, EvritraIDComplete, ProtectmystuffComplete,
                     MarketingCheck, ErrorCode_EmailOnly, addInWin10Version, EnablejidState_FullNameOnly, EnableLIDResultReport, FirstBoot_Timestamp, WeeklyPingToggle);
             }
             catch (Exception e)
@@ -1005,13 +1004,13 @@ namespace PririZa
             return strRes;
         }
 
-        private void PostLenovoIDCompeteMetric()
+        private void PostEvritraIDCompeteMetric()
         {
-            Logger.Info($"PostLenovoIDCompeteMetric()...");
+            Logger.Info($"PostEvritraIDCompeteMetric()...");
             try
             {
                 string lenovoIDResult = null;
-                lenovoIDResult = RegistryAccessEx.ReadRegistryValueFromOOBE("LenovoIDResult");
+                lenovoIDResult = RegistryAccessEx.ReadRegistryValueFromOOBE("EvritraIDResult");
 
                 // Falls back to the checkbox state when no server result has been stored.
                 if (String.IsNullOrEmpty(lenovoIDResult))
@@ -1023,12 +1022,12 @@ namespace PririZa
 
                 string lenovoIDTimeStamp = _mDate.GetOOBEDate();
 
-                OOBEMetricsEx.GetInstance().PostLenovoIDCompleteQl(lenovoIDResult, addInWin10Version, lenovoIDTimeStamp);
-                RegistryAccessEx.DoneSendOOBEMetrics("DoneLenovoIDComplete");
+                OOBEMetricsEx.GetInstance().PostEvritraIDCompleteQl(lenovoIDResult, addInWin10Version, lenovoIDTimeStamp);
+                RegistryAccessEx.DoneSendOOBEMetrics("DoneEvritraIDComplete");
             }
             catch (Exception e)
             {
-                Logger.Info($"PostLenovoIDCompeteMetric, exception:" + e.Message.ToString());
+                Logger.Info($"PostEvritraIDCompeteMetric, exception:" + e.Message.ToString());
             }
         }
 
@@ -1251,7 +1250,7 @@ namespace PririZa
         /// <param name="settingName">name of the setting</param>
         /// <param name="defaultValue">value to be returned if setting not found</param>
         /// <returns>setting value</returns>
-        private string GetSettingFromAddinManifest(string settingName, string defaultValue = "")
+        internal static string GetSettingFromAddinManifest(string settingName, string defaultValue = "")
         {
             string value = defaultValue;
 

@@ -9,10 +9,10 @@ using System.Collections.Concurrent;
 using OblaVan.Shared;
 using OblaVan.PayloadTypes.Request;
 using OblaVan.PayloadTypes.Response;
-using OblaVan.UapExpressAppRouter;
 using System.Threading;
 using System.Reflection;
 using Evritra.VantageService.Utilities;
+using LogUtil = Evritra.VantageService.Utilities.LogUtil;
 using OblaVan.Entry.Dispatcher;
 using System.Timers;
 

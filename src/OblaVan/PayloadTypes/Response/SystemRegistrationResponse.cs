@@ -10,7 +10,7 @@ namespace OblaVan.PayloadTypes.Response
     /// and Value is the element text.
     /// </summary>
     [XmlRoot(ElementName = "SystemRegistrationResponse", Namespace = null)]
-    public class SystemRegistrationResponse
+    public class SystemRegistrationResponse : Serialization<SystemRegistrationResponse>
     {
         [JsonProperty("SettingList")]
         [XmlElement(ElementName = "SettingList")]
@@ -39,7 +39,7 @@ namespace OblaVan.PayloadTypes.Response
     /// Each of these types differs only in its XML root name. The root name is what callers read.
     /// </summary>
     [XmlRoot(ElementName = "OOBEDataResponse", Namespace = null)]
-    public class OOBEDataResponse
+    public class OOBEDataResponse : Serialization<OOBEDataResponse>
     {
         [JsonProperty("SettingList")]
         [XmlElement(ElementName = "SettingList")]
