@@ -1,6 +1,7 @@
 using Evritra.VantageService.Utilities.EventHub.EventArgs;
 using Microsoft.Win32;
 using PririZa;
+using System;
 using Xunit;
 
 namespace OblaVan.Tests
@@ -8,32 +9,25 @@ namespace OblaVan.Tests
     public class EventTests
     {
         [Theory]
-        [InlineData(PowerTrigger.OOBEresume, 1)]
-        [InlineData(PowerTrigger.Resume, 0)]
-        public void OnlyTheOOBEResumeStartsTheOOBEProcess(PowerTrigger trigger, int requests)
+        [InlineData("power", "OOBEresume", 1)]
+        [InlineData("power", "Resume", 0)]
+        [InlineData("session", "SessionLogon", 1)]
+        [InlineData("session", "SessionLogoff", 0)]
+        public void OnlyTheOOBEResumeAndALogonStartTheOOBEProcess(string kind, string trigger, int requests)
         {
             using (var server = TestEnvironment.Start())
             {
                 TestEnvironment.SetMachineInfo();
                 TestEnvironment.WriteSetupFiles("ann@example.com");
 
-                TestEnvironment.Addin.OnPowerEvent(new PowerEventArgs { Trigger = trigger });
-
-                Assert.Equal(requests, server.CreateRequests);
-            }
-        }
-
-        [Theory]
-        [InlineData(SessionChangeTrigger.SessionLogon, 1)]
-        [InlineData(SessionChangeTrigger.SessionLogoff, 0)]
-        public void OnlyALogonStartsTheOOBEProcess(SessionChangeTrigger trigger, int requests)
-        {
-            using (var server = TestEnvironment.Start())
-            {
-                TestEnvironment.SetMachineInfo();
-                TestEnvironment.WriteSetupFiles("ann@example.com");
-
-                TestEnvironment.Addin.OnSessionChange(new SessionChangeEventArgs { Trigger = trigger });
+                if (kind == "power")
+                {
+                    TestEnvironment.Addin.OnPowerEvent(new PowerEventArgs { Trigger = (PowerTrigger)Enum.Parse(typeof(PowerTrigger), trigger) });
+                }
+                else
+                {
+                    TestEnvironment.Addin.OnSessionChange(new SessionChangeEventArgs { Trigger = (SessionChangeTrigger)Enum.Parse(typeof(SessionChangeTrigger), trigger) });
+                }
 
                 Assert.Equal(requests, server.CreateRequests);
             }

@@ -27,6 +27,7 @@ namespace OblaVan.Tests
 
                 Response response = TestEnvironment.Request("Get-Capability");
 
+                Assert.Equal("OblaVan", TestEnvironment.Addin.Name);
                 Assert.Equal(new[] { "RegistrationStatus", "IsRegistrationApplicable", "DoRegistration" },
                     JObject.Parse(response.Payload)["CapabilityList"][0]["Capability"].Select(capability => (string)capability["Key"]));
                 Assert.Equal(new[] { false, true, false }, Capabilities(response));

@@ -1,9 +1,11 @@
+using Evritra.Vantage.Addin;
 using EvritraServer;
 using Evritra.VantageService.Utilities.Contract;
 using Microsoft.Win32;
 using OblaVan.Entry;
 using PririZa;
 using System;
+using System.ComponentModel.Composition.Hosting;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -15,8 +17,8 @@ namespace OblaVan.Tests
 {
     /// <summary>
     /// What the tests share: a registry, a Windows folder and a user data folder of their own, the
-    /// stand-in vendor server on the port that the tests' OblaVan.json names, and one add-in as the
-    /// host holds it.
+    /// stand-in vendor server on the port that the tests' OblaVan.json names, and one add-in loaded
+    /// through MEF as the host loads it.
     /// </summary>
     internal static class TestEnvironment
     {
@@ -30,7 +32,7 @@ namespace OblaVan.Tests
         /// </summary>
         private static readonly Timer FinalizerPulse;
 
-        public static readonly AddinEntry Addin;
+        public static readonly IAddin Addin;
 
         static TestEnvironment()
         {
@@ -38,7 +40,7 @@ namespace OblaVan.Tests
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(Root, "data"));
             Environment.SetEnvironmentVariable("windir", Path.Combine(Root, "Windows"));
             FinalizerPulse = new Timer(_ => { new Pulse(); GC.Collect(0); }, null, 100, 100);
-            Addin = new AddinEntry();
+            Addin = new CompositionContainer(new AssemblyCatalog(typeof(AddinEntry).Assembly)).GetExportedValue<IAddin>();
         }
 
         /// <summary>
