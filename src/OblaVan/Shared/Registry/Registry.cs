@@ -70,18 +70,18 @@ namespace OblaVan.Shared.Registry
         }
 
         /// <summary>
-        /// The names of the key's subkeys, or of its values when subKeys is false.
+        /// The names of the key's subkeys; null without the key.
         /// </summary>
         public string[] GetStr(string path, bool subKeys)
         {
             using (RegistryKey key = Open(path, false))
             {
-                return key == null ? null : (subKeys ? key.GetSubKeyNames() : key.GetValueNames());
+                return key?.GetSubKeyNames();
             }
         }
 
         /// <summary>
-        /// Creates the key when missing. A DWord or QWord value may arrive as its decimal string.
+        /// Creates the key when missing. A DWord value arrives as its decimal string.
         /// </summary>
         public bool Set(string path, string name, string value, RegistryValueKind kind)
         {
@@ -205,15 +205,7 @@ namespace OblaVan.Shared.Registry
 
         private static object ToKind(string value, RegistryValueKind kind)
         {
-            switch (kind)
-            {
-                case RegistryValueKind.DWord:
-                    return int.Parse(value);
-                case RegistryValueKind.QWord:
-                    return long.Parse(value);
-                default:
-                    return value;
-            }
+            return kind == RegistryValueKind.DWord ? (object)int.Parse(value) : value;
         }
     }
 }
