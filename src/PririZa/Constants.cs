@@ -66,7 +66,7 @@ namespace PririZa
     {
         public const string DefaultPostDataUrl = "https://metrics.vendor.example/b/ss/YOUR_REPORT_SUITE_PROD/6";
         //Used to confirm live data whether success send to advisor.
-        public const string DefaultPostDataUrlDEV = "https://metrics.vendor.example/b/ss/YOUR_REPORT_SUITE_PROD/6";
+        public const string DefaultPostDataUrlDEV = "https://metrics.vendor.example/b/ss/YOUR_REPORT_SUITE_DEV/6";
         public const string EvritraReportSuite = "YOUR_REPORT_SUITE_PROD";
         //Used to confirm live data whether success send to advisor.
         public const string EvritraReportSuiteDEV = "YOUR_REPORT_SUITE_DEV";

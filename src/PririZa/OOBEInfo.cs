@@ -483,8 +483,7 @@ namespace PririZa
             {
                 if (File.Exists(filename))
                 {
-                    // The fixed temp name means concurrent calls overwrite each other's copy.
-                    strTempFile = Path.Combine(Path.GetTempPath(), "data.blob");
+                    strTempFile = Path.GetTempFileName();
                     File.Copy(filename, strTempFile, true);
                     ret = File.ReadAllBytes(strTempFile);
                     GC.Collect();
@@ -575,6 +574,7 @@ namespace PririZa
             }
             catch
             {
+                result = false;
             }
             return result;
         }
@@ -627,10 +627,8 @@ namespace PririZa
             {
                 if ((_userChoiceCheckboxProtectStuffValue == "true") || (_userChoiceCheckboxProtectStuffValue == "false"))
                 {
-                    string checkbox2_label = string.Empty;
-                    // This may also set a field by name through SetXmlChoiseValue, not only the
-                    // label.
-                    AnalyzeXmlValue(xmlInfo, "/FirstExperience/oobe/oem/registration/checkbox2", xmlChoices, "/oobe/oemdata/checkbox2/label", ref checkbox2_label);
+                    XmlNode checkbox2_labelNode = xmlChoices.SelectSingleNode("/oobe/oemdata/checkbox2/label");
+                    string checkbox2_label = (checkbox2_labelNode != null) ? checkbox2_labelNode.InnerText : string.Empty;
                     if (string.IsNullOrEmpty(checkbox2_label) || (checkbox2_label.IndexOf("mcafee", StringComparison.InvariantCultureIgnoreCase) == -1))
                     {
                         return true;
@@ -731,9 +729,11 @@ namespace PririZa
                 if (UserChoicesXMLExists())
                 {
                     _xmlChoices = new XmlDocument();
-                    XmlTextReader reader = new XmlTextReader(UserChoicesXMLFile);
-                    reader.XmlResolver = null;
-                    _xmlChoices.Load(reader);
+                    using (XmlTextReader reader = new XmlTextReader(UserChoicesXMLFile))
+                    {
+                        reader.XmlResolver = null;
+                        _xmlChoices.Load(reader);
+                    }
 
                     _userChoiceCheckboxLIDValue = "not offered";
                     XmlNodeList xmlNodes = _xmlChoices.SelectNodes("/oobe/oemdata/customerinfo/value");
@@ -786,7 +786,6 @@ namespace PririZa
                         }
                     }
 
-                    reader.Close();
                     xmlNodes = null;
                     _xmlChoices = null;
                     GC.Collect();

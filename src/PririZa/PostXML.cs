@@ -70,8 +70,7 @@ namespace PririZa
                             request1.ContentType = "application/x-www-form-urlencoded";
                         }
 
-                        // A write failure is only logged. The code still goes on to request a
-                        // response, so the server may receive a partial body or none.
+                        // A write failure returns Unused without requesting a response.
                         try
                         {
                             if ((stream_writer = new System.IO.StreamWriter(request1.GetRequestStream())) != null)
@@ -82,6 +81,7 @@ namespace PririZa
                         catch (Exception e)
                         {
                             Logger.Error(e.Message.ToString());
+                            return _status;
                         }
                         finally
                         {

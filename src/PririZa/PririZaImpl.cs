@@ -538,6 +538,7 @@ namespace PririZa
                     bResend = CreateAccountV2("OOBEProcessed");
                     if(bResend)
                     {
+                        bRes = true;
                         RegistryAccessEx.DeleteRegistryValueInOOBE("PostData");
                         Logger.Info($"It deletes the PostData key in registry.");
                     }

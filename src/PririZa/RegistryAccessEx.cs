@@ -63,9 +63,7 @@ namespace PririZa
             if (!Registry.USERS.IsExist(strOOBEPluginInfoPath))
                 return executeSuccess;
 
-            // The result overwrites the first copy's result, so the return value reflects only the
-            // SysInfo copy.
-            executeSuccess = Registry.USERS.Copy(strOOBEPluginInfoPath,
+            executeSuccess &= Registry.USERS.Copy(strOOBEPluginInfoPath,
                                                  @"SOFTWARE\Evritra\VantageService\AddinData\OblaVan\SysInfo",
                                                  Registry.HKLM);
 

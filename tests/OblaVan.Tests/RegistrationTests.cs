@@ -21,8 +21,12 @@ namespace OblaVan.Tests
                 TestEnvironment.SetMachineInfo();
                 TestEnvironment.WriteSetupFiles("ann@example.com");
                 TestEnvironment.CreateLocalStateDirs();
+                string otherTempFile = Path.Combine(Path.GetTempPath(), "data.blob");
+                File.WriteAllText(otherTempFile, "another program's data");
 
                 Assert.Equal("Do System Registration Action", TestEnvironment.Request("Do-Registration").Payload);
+                Assert.Equal("another program's data", File.ReadAllText(otherTempFile));
+                File.Delete(otherTempFile);
 
                 Assert.Contains("ann@example.com", server.Accounts);
                 Assert.Equal("success", TestEnvironment.Value("EvritraIDResult"));
@@ -142,6 +146,23 @@ namespace OblaVan.Tests
                 Assert.Equal(OOBEInfo.OOBEXmlResult.Unchecked, oobeInfo.UserChoice_Checkbox_Telemetry);
                 Assert.Equal("W10_WW_1.1", oobeInfo.GetOOBEPageVersion());
                 Assert.Equal("not offered", TestEnvironment.Value("UserChoice_CheckboxProtectStuff"));
+            }
+        }
+
+        [Fact]
+        public void AChoicesLabelNamingMcAfeeKeepsTheSecondBoxForProtection()
+        {
+            using (TestEnvironment.Start())
+            {
+                File.WriteAllText(Path.Combine(TestEnvironment.InfoDir, "oobe.xml"),
+                    "<FirstExperience><oobe><oem><registration><checkbox2 name=\"thirdparty\"><label>McAfee LiveSafe</label></checkbox2></registration></oem></oobe></FirstExperience>");
+                File.WriteAllText(Path.Combine(TestEnvironment.InfoDir, "userchoices.xml"),
+                    "<oobe><oemdata><checkbox2><value>true</value><label>McAfee LiveSafe</label></checkbox2></oemdata></oobe>");
+
+                var oobeInfo = new OOBEInfo(true);
+
+                Assert.Equal(OOBEInfo.OOBEXmlResult.Checked, oobeInfo.UserChoice_Checkbox_Protect);
+                Assert.Equal(OOBEInfo.OOBEXmlResult.NotFound, oobeInfo.UserChoice_Checkbox_Telemetry);
             }
         }
     }
