@@ -39,8 +39,8 @@ namespace PririZa
         /// </summary>
         public HttpStatusCode PostData(string xml_string, string url = null)
         {
-            System.Net.HttpWebRequest request1 = null;
-            System.Net.HttpWebResponse response1 = null;
+            System.Net.HttpWebRequest request = null;
+            System.Net.HttpWebResponse response = null;
             System.IO.StreamWriter stream_writer = null;
             System.IO.StreamReader stream_reader = null;
             // Clears the previous call's results so a failure here cannot leave stale values for
@@ -50,30 +50,30 @@ namespace PririZa
 
             try
             {
-                request1 = System.Net.WebRequest.Create((null == url) ? _posturl : new Uri(url)) as System.Net.HttpWebRequest;
-                if (request1 != null)
+                request = System.Net.WebRequest.Create((null == url) ? _posturl : new Uri(url)) as System.Net.HttpWebRequest;
+                if (request != null)
                 {
                     if (!String.IsNullOrWhiteSpace(xml_string))
                     {
-                        request1.Method = "POST";
+                        request.Method = "POST";
                         // A body starting with "<" is sent as XML; anything else is treated as
                         // form data.
                         if (StringIsXML(xml_string))
                         {
-                            request1.ContentType = "text/xml";
+                            request.ContentType = "text/xml";
                             // Turns off the Expect: 100-continue handshake, so the body goes out
                             // without waiting for an interim reply from the server.
-                            request1.ServicePoint.Expect100Continue = false;
+                            request.ServicePoint.Expect100Continue = false;
                         }
                         else
                         {
-                            request1.ContentType = "application/x-www-form-urlencoded";
+                            request.ContentType = "application/x-www-form-urlencoded";
                         }
 
                         // A write failure returns Unused without requesting a response.
                         try
                         {
-                            if ((stream_writer = new System.IO.StreamWriter(request1.GetRequestStream())) != null)
+                            if ((stream_writer = new System.IO.StreamWriter(request.GetRequestStream())) != null)
                             {
                                 stream_writer.Write(xml_string);
                             }
@@ -104,36 +104,36 @@ namespace PririZa
                     }
                     else
                     {
-                        request1.Method = "GET";
+                        request.Method = "GET";
                     }
                     try
                     {
-                        response1 = request1.GetResponse() as System.Net.HttpWebResponse;
+                        response = request.GetResponse() as System.Net.HttpWebResponse;
                     }
                     catch (WebException we)
                     {
                         // A WebException for a non-2xx status still carries the server's response,
                         // so its status and body are captured rather than lost.
-                        response1 = we.Response as System.Net.HttpWebResponse;
+                        response = we.Response as System.Net.HttpWebResponse;
                         Evritra.VantageService.Utilities.LogUtil.Logger.Error(we.Message.ToString());
                     }
                     catch
                     {
-                        response1 = null;
+                        response = null;
                     }
                     finally
                     {
                         try
                         {
-                            if (null != response1)
+                            if (null != response)
                             {
-                                _status = response1.StatusCode;
+                                _status = response.StatusCode;
                                 // The body is always decoded as UTF-8, whatever charset the server
                                 // declares.
                                 System.Text.Encoding encoding = System.Text.Encoding.UTF8;
                                 try
                                 {
-                                    if ((stream_reader = new System.IO.StreamReader(response1.GetResponseStream(), encoding)) != null)
+                                    if ((stream_reader = new System.IO.StreamReader(response.GetResponseStream(), encoding)) != null)
                                     {
                                         _response = stream_reader.ReadToEnd();
                                     }
@@ -183,9 +183,9 @@ namespace PririZa
                 // separately so one failing does not skip the other.
                 try
                 {
-                    if (null != response1)
+                    if (null != response)
                     {
-                        response1.GetResponseStream().Close();
+                        response.GetResponseStream().Close();
                     }
                 }
                 catch
@@ -194,19 +194,19 @@ namespace PririZa
                 }
                 finally
                 {
-                    if (null != response1)
+                    if (null != response)
                     {
-                        response1.Close();
+                        response.Close();
                     }
-                    response1 = null;
+                    response = null;
                 }
                 try
                 {
-                    if (null != request1)
+                    if (null != request)
                     {
                         // On a completed request this call usually throws, and the empty catch
                         // absorbs it.
-                        request1.GetRequestStream().Close();
+                        request.GetRequestStream().Close();
                     }
                 }
                 catch
@@ -215,7 +215,7 @@ namespace PririZa
                 }
                 finally
                 {
-                    request1 = null;
+                    request = null;
                 }
             }
             return _status;
