@@ -75,8 +75,7 @@ namespace PririZa
             return result;
         }
         /// <summary>
-        /// True when the registry has at least one subkey; the name of the first subkey is read but
-        /// not used.
+        /// True when the registry has at least one subkey.
         /// </summary>
         public bool IsHasLiveID()
         {
@@ -86,7 +85,6 @@ namespace PririZa
                 string[] keyNamesOfEmail = RegistryAccessEx.ReadSubKeyNamesFromRegistry();
                 if (keyNamesOfEmail != null && keyNamesOfEmail.Length > 0)
                 {
-                    String strAccount = keyNamesOfEmail[0];
                     result = true;
                 }
             }

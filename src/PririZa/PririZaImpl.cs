@@ -806,19 +806,15 @@ namespace PririZa
         }
 
         /// <summary>
-        /// The first-boot value and url are not used. A null url makes PostData use the address
-        /// given to the PostXML constructor.
+        /// A null url makes PostData use the address given to the PostXML constructor.
         /// </summary>
         private static void POSTEvritraIDString(OOBEInfo oobe, EvritraIDData lenovoid, PostXML createEvritraID, DateCheck date)
         {
             // We are not using the last boot time...
 
-            var firstBoot = date.GetFirstBoot();
-
             string url = null;
 
-            string createString = null;
-            createString = lenovoid.BuildCreateParameterString_v2(
+            string createString = lenovoid.BuildCreateParameterString_v2(
                                         oobe.ReadUserDataBlob(),
                                         oobe.ReadSessionKeyBlob(),
                                         oobe.GetOOBEPageVersion(),

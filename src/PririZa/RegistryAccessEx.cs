@@ -312,11 +312,9 @@ namespace PririZa
             bool bAllowResend = false;
             try
             {
-                string strMarketingOptProcessStatus = string.Empty;
-                string temp = ReadRegistryValueFromOOBE("MarketOptProcessStatus");
-                strMarketingOptProcessStatus = temp;
+                string strMarketingOptProcessStatus = ReadRegistryValueFromOOBE("MarketOptProcessStatus");
                 // Contains is case-sensitive, so "Enabled" does not allow a resend.
-                if (temp != null && strMarketingOptProcessStatus.Contains("enabled"))
+                if (strMarketingOptProcessStatus != null && strMarketingOptProcessStatus.Contains("enabled"))
                 {
                     bAllowResend = true;
                 }

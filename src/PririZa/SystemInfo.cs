@@ -144,7 +144,7 @@ namespace PririZa
         /// </summary>
         private bool SaveInfoToRegistry()
         {
-            var inof = RegistryAccessEx.SetRegistryValueInOOBESys(
+            return RegistryAccessEx.SetRegistryValueInOOBESys(
                 new string[]{
                     "MTM",
                     "Brand",
@@ -159,8 +159,6 @@ namespace PririZa
                     Family,
                     SerialNumber,
                     DeviceId});
-
-            return inof;
         }
 
         /// <summary>

@@ -97,9 +97,7 @@ namespace OblaVan.Entry
                     // Load the specified assembly using the modifications we make with the requestedAssembly object.
                     requestedAssembly.CultureInfo = System.Globalization.CultureInfo.InvariantCulture;
                     AppDomain.CurrentDomain.AssemblyResolve -= handler;
-                    var a = Assembly.Load(requestedAssembly);
-
-                    return a;
+                    return Assembly.Load(requestedAssembly);
                 };
             AppDomain.CurrentDomain.AssemblyResolve += handler;
         }
