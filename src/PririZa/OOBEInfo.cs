@@ -589,20 +589,20 @@ namespace PririZa
             {
                 if ((_userChoiceCheckboxProtectStuffValue == "true") || (_userChoiceCheckboxProtectStuffValue == "false"))
                 {
-                    XmlNodeList xmlNodesCheckbox3_ProtectStuff = xmlInfo.SelectNodes("/FirstExperience/oobe/oem/registration/checkbox2/label");
-                    string name_checkbox3_ProtectStuff = null;
-                    if (xmlNodesCheckbox3_ProtectStuff != null)
+                    XmlNodeList xmlNodesCheckbox2_ProtectStuff = xmlInfo.SelectNodes("/FirstExperience/oobe/oem/registration/checkbox2/label");
+                    string name_checkbox2_ProtectStuff = null;
+                    if (xmlNodesCheckbox2_ProtectStuff != null)
                     {
-                        foreach (XmlNode xmlNode in xmlNodesCheckbox3_ProtectStuff)
+                        foreach (XmlNode xmlNode in xmlNodesCheckbox2_ProtectStuff)
                         {
-                            name_checkbox3_ProtectStuff = xmlNode.InnerText;
+                            name_checkbox2_ProtectStuff = xmlNode.InnerText;
                             break;
                         }
                     }
 
-                    if (!String.IsNullOrEmpty(name_checkbox3_ProtectStuff))
+                    if (!String.IsNullOrEmpty(name_checkbox2_ProtectStuff))
                     {
-                        if (name_checkbox3_ProtectStuff.IndexOf("McAfee") != -1 || name_checkbox3_ProtectStuff.IndexOf("anti-virus") != -1 || name_checkbox3_ProtectStuff.IndexOf("antivirus") != -1)
+                        if (name_checkbox2_ProtectStuff.IndexOf("McAfee") != -1 || name_checkbox2_ProtectStuff.IndexOf("anti-virus") != -1 || name_checkbox2_ProtectStuff.IndexOf("antivirus") != -1)
                         {
                             // the label of checkbox2 names an anti-virus offer
                             return false;
