@@ -196,21 +196,21 @@ namespace PririZa
         }
 
         /// <summary>
-        /// Records OOBEStatus, then sets Enabled from intValue ("true" gives 1, "false" gives 0,
-        /// case-insensitive) and marks OOBEComplete=1. Any other intValue only sets OOBEComplete.
-        /// Returns false if a registry call throws.
+        /// Records OOBEStatus, then sets Enabled from checkboxValue ("true" gives 1, "false" gives
+        /// 0, case-insensitive) and marks OOBEComplete=1. Any other checkboxValue only sets
+        /// OOBEComplete. Returns false if a registry call throws.
         /// </summary>
-        public static bool SetThefourthValueToHKLM(string intValue, string strValue)
+        public static bool SetThefourthValueToHKLM(string checkboxValue, string strValue)
         {
             try
             {
                 Registry.HKLM.X86.Set(@"SOFTWARE\Evritra\AnonymousMetrics", "OOBEStatus", strValue, RegistryValueKind.String);
                 int fourthFlag = 0;
-                if (string.Compare("true", intValue, true, CultureInfo.InvariantCulture) == 0)
+                if (string.Compare("true", checkboxValue, true, CultureInfo.InvariantCulture) == 0)
                 {
                     fourthFlag = 1;
                 }
-                else if (string.Compare("false", intValue, true, CultureInfo.InvariantCulture) == 0)
+                else if (string.Compare("false", checkboxValue, true, CultureInfo.InvariantCulture) == 0)
                 {
                     fourthFlag = 0;
                 }
@@ -219,23 +219,23 @@ namespace PririZa
                     Registry.HKLM.X86.Set(@"SOFTWARE\Evritra\AnonymousMetrics", "OOBEComplete", "1", RegistryValueKind.DWord);
                     return true;
                 }
-                object retval = Registry.HKLM.X86.Get(@"SOFTWARE\Evritra\AnonymousMetrics", "Enabled");
+                object enabledValue = Registry.HKLM.X86.Get(@"SOFTWARE\Evritra\AnonymousMetrics", "Enabled");
                 // Creates Enabled only when it is missing, so an existing choice is kept here.
-                if (retval == null)
+                if (enabledValue == null)
                 {
                     Registry.HKLM.X86.Set(@"SOFTWARE\Evritra\AnonymousMetrics", "Enabled", fourthFlag.ToString(), RegistryValueKind.DWord);
                 }
 
-                object retval2 = Registry.HKLM.X86.Get(@"SOFTWARE\Evritra\AnonymousMetrics", "OOBEComplete");
+                object completedValue = Registry.HKLM.X86.Get(@"SOFTWARE\Evritra\AnonymousMetrics", "OOBEComplete");
                 // After OOBEComplete has been set once, later calls leave Enabled alone and return
                 // true. A non-numeric stored value throws and makes the method return false.
-                if (retval2 != null && int.Parse(retval2.ToString()) == 1)
+                if (completedValue != null && int.Parse(completedValue.ToString()) == 1)
                 {
                     return true;
                 }
-                // Rewrites Enabled only to turn it off. For example, stored 1 with intValue
+                // Rewrites Enabled only to turn it off. For example, stored 1 with checkboxValue
                 // "false" becomes 0, but stored 0 with "true" stays 0.
-                if (retval == null || (0 == fourthFlag && retval.ToString() != "0"))
+                if (enabledValue == null || (0 == fourthFlag && enabledValue.ToString() != "0"))
                 {
                     if (!Registry.HKLM.X86.Set(@"SOFTWARE\Evritra\AnonymousMetrics", "Enabled", fourthFlag.ToString(), RegistryValueKind.DWord))
                     {
