@@ -273,8 +273,8 @@ namespace OblaVan
                         LogUtil.Logger.Info("Try to copy response data to Companion again.");
                         string xml = _oobePlug.GetXmlFileToLID();
 
-                        bool isSuccessWriteLID = Write(companionFilePath, xml);
-                        if (isSuccessWriteLID)
+                        bool isSuccessWriteCompanion = Write(companionFilePath, xml);
+                        if (isSuccessWriteCompanion)
                         {
                             _oobePlug.SetResultForCopyXmlFileToCompanion(true);
                         }
@@ -389,7 +389,7 @@ namespace OblaVan
         /// then created with CreateNew, so creation fails if something appears at that path in
         /// between. A null text returns false without touching the disk.
         /// </summary>
-        private bool Write(string logFilePath, string text)
+        private bool Write(string filePath, string text)
         {
             bool isWriteSuccess = false;
 
@@ -397,23 +397,23 @@ namespace OblaVan
             {
                 try
                 {
-                    var directory = Path.GetDirectoryName(Path.GetFullPath(logFilePath));
+                    var directory = Path.GetDirectoryName(Path.GetFullPath(filePath));
                     if (IsReparsePoint(directory))
                     {
                         LogUtil.Logger.Error("Write file skipped, the folder is a link: " + directory);
                         return false;
                     }
 
-                    if (File.Exists(logFilePath))
+                    if (File.Exists(filePath))
                     {
-                        File.Delete(logFilePath);
+                        File.Delete(filePath);
                     }
 
-                    using (FileStream stream = new FileStream(logFilePath, FileMode.CreateNew, FileAccess.Write, FileShare.None))
-                    using (StreamWriter writerError = new StreamWriter(stream))
+                    using (FileStream stream = new FileStream(filePath, FileMode.CreateNew, FileAccess.Write, FileShare.None))
+                    using (StreamWriter writer = new StreamWriter(stream))
                     {
-                        writerError.WriteLine(text);
-                        writerError.Close();
+                        writer.WriteLine(text);
+                        writer.Close();
                     }
 
                     isWriteSuccess = true;
@@ -441,7 +441,7 @@ namespace OblaVan
         }
 
         /// <summary>
-        /// Reads email, password and consent from the first three settings of uap.xml, by position.
+        /// Reads email, user id and consent from the first three settings of uap.xml, by position.
         /// A missing file, a parse error or any empty value ends the method without registering.
         /// </summary>
         private void DoUapRegistration(string uapxmlPath,PririZaImpl oobeImpl)
@@ -453,7 +453,7 @@ namespace OblaVan
             }
 
             string email=string.Empty;
-            string password = string.Empty;
+            string userId = string.Empty;
             string isChecked = string.Empty;
 
             try
@@ -478,7 +478,7 @@ namespace OblaVan
                 if (settingList.Settings.Length >= 3)
                 {
                     email = settingList.Settings[0].Value;
-                    password = settingList.Settings[1].Value;
+                    userId = settingList.Settings[1].Value;
                     isChecked = settingList.Settings[2].Value;
                 }
             }
@@ -490,7 +490,7 @@ namespace OblaVan
 
             // The non-short-circuit "|" evaluates all three checks. Since they have no side
             // effects, the result is the same as with "||".
-            if (string.IsNullOrEmpty(email) | string.IsNullOrEmpty(password) | string.IsNullOrEmpty(isChecked))
+            if (string.IsNullOrEmpty(email) | string.IsNullOrEmpty(userId) | string.IsNullOrEmpty(isChecked))
             {
                 LogUtil.Logger.Error("user info is empty.");
                 return;
@@ -498,7 +498,7 @@ namespace OblaVan
             
             if (oobeImpl != null)
             {
-                oobeImpl.PocessMarketingOpt(email, password, isChecked);
+                oobeImpl.PocessMarketingOpt(email, userId, isChecked);
             }
             else
             {

@@ -634,7 +634,7 @@ namespace PririZa
         }
 
         // metrics Module of Post Marketing microservice function
-        public void PocessMarketingOpt(string email, string userid, string fullName)
+        public void PocessMarketingOpt(string email, string userid, string isChecked)
         {
             Logger.Info($"Pocess Marketing Opt...");
 
@@ -654,7 +654,7 @@ namespace PririZa
 
             EvritraIDData mktOpt = new EvritraIDData();
 
-            String postData = mktOpt.BuildMarketingOptParameter(email, userid, fullName,
+            String postData = mktOpt.BuildMarketingOptParameter(email, userid, isChecked,
                                             this._oobeInfo.GetOOBEPageVersion());
             
             //2.
