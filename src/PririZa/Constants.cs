@@ -219,10 +219,6 @@ namespace PririZa
         /// </summary>
         public const string REGISTRYPATHFOURTHCHECKBOX = @"SOFTWARE\Evritra\AnonymousMetrics";
 
-        /// <summary>
-        /// The Uninstall and Wow6432Node paths below cover 64-bit and 32-bit registrations
-        /// separately.
-        /// </summary>
         public const string REGISTRYKEYCOMPLETED = @"OOBEComplete";
         public const string REGISTRYKEYFOURTHVALUE = @"Enabled";
         public const string REGISTRYKEYFOURTHSTRINGSVALUE = @"OOBEStatus";
@@ -233,6 +229,10 @@ namespace PririZa
         public const string REGISTRYKEYSUBBRAND = @"Subbrand";
         public const string REGISTRYKEYFAMILY = @"Family";
 
+        /// <summary>
+        /// The Uninstall and Wow6432Node paths below cover 64-bit and 32-bit registrations
+        /// separately.
+        /// </summary>
         public const string REGISTRYKEYUNINSTALL = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
         public const string REGISTRYKEYUNINSTALL32 = @"SOFTWARE\Wow6432Node\Microsoft\Windows\CurrentVersion\Uninstall";
         public const string REGISTRYKEYDISPLAYNAME = @"DisplayName";
@@ -244,15 +244,15 @@ namespace PririZa
 
         //Email activate registry key
         public const string REGISTRYKEYISDELETEREGISTER = @"IsDeleteRegister";
-        /// <summary>
-        /// Note that REGISTRYKEYSYSTEMID and REGISTRYKEYSYSTEMIDNAME both hold "SystemID" and
-        /// address the same value.
-        /// </summary>
         public const string REGISTRYKEYREGISTRYEXISTTIME = @"RegisterExistTime";
 
         public const string REGISTRYKEYVERSION = @"Version";
         public const string REGISTRYKEYOOBEVERSION = @"OOBEVersion";
         public const string REGISTRYKEYVISITORID = @"VisitorID";
+        /// <summary>
+        /// Note that REGISTRYKEYSYSTEMID and REGISTRYKEYSYSTEMIDNAME both hold "SystemID" and
+        /// address the same value.
+        /// </summary>
         public const string REGISTRYKEYSYSTEMID = @"SystemID";
         public const string REGISTRYKEYPOSTURL = @"PostDataURL";
         public const string REGISTRYKEYPOSTDATA = @"PostData";

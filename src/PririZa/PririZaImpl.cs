@@ -638,7 +638,6 @@ namespace PririZa
         {
             Logger.Info($"Pocess Marketing Opt...");
 
-            //1. 
             if (!RegistryAccessEx.GetMarketingOptProcessEmail(email))
             {
                 // Skips sending only when the e-mail is unchanged, and either resending is not
@@ -657,7 +656,6 @@ namespace PririZa
             String postData = mktOpt.BuildMarketingOptParameter(email, userid, isChecked,
                                             this._oobeInfo.GetOOBEPageVersion());
             
-            //2.
             PostXML marketing = new PostXML(_win10OOBEUrl);
             // Three attempts with a 3000 ms pause after each failure, the last one included. When
             // every attempt fails the call blocks for about 9 s and stores nothing.
